@@ -17,6 +17,10 @@ namespace brameren.gacct
         public GACCTError error;
     }
 
+    public struct Age
+    {
+    }
+
     public struct MetaChargeLimit
     {
         public GACCTError error;
