@@ -42,9 +42,10 @@ static int paidCoins;
 
 static Header *newBlock(size_t metaSize, size_t contentSize, int capacity)
 {
-    Header *h = calloc(1, sizeof(Header) + ((metaSize + 7) & ~(size_t)7) + contentSize * capacity);
+    size_t paddedMetaSize = (metaSize + 7) & ~(size_t)7;
+    Header *h = calloc(1, sizeof(Header) + paddedMetaSize + contentSize * capacity);
     h->headerSize = sizeof(Header);
-    h->metaSize = (metaSize + 7) & ~(size_t)7;
+    h->metaSize = paddedMetaSize;
     h->contentSize = contentSize;
     h->dataBlock = malloc(sizeof(char *));
     return h;
